@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class ReturnButton : MonoBehaviour
+{
+    public void returnToStart()
+    {
+        SceneManager.LoadScene(0);
+    }
+}
