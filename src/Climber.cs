@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using DG.Tweening;
-using DG.Tweening.Core.Enums;
 
 public class Climber : MonoBehaviour
 {
