@@ -326,7 +326,8 @@ namespace UnityEngine
         }
 
         internal static void LoadScene(int index) => pendingScene = index;
-        internal static void LoadScene(string name) => pendingScene = scenes.FindIndex(s => s.name == name);
+        internal static void LoadScene(string name) => pendingScene = SceneIndex(name);
+        public static int SceneIndex(string name) => scenes.FindIndex(s => s.name == name);
 
         private static void Load(int index)
         {
