@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using TMPro;
+using Unity.Cinemachine;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -60,10 +61,13 @@ public static class KeyScript
                     continue;
                 switch (c)
                 {
-                    case SpriteRenderer r: print($"sprite {at} {r.sprite?.name}"); break;
-                    case Image i: print($"image {at} {i.sprite?.name}"); break;
+                    case SpriteRenderer r: print($"sprite {at} {r.sprite?.name}{(r.sortingOrder != 0 ? " order " + r.sortingOrder : "")}"); break;
+                    case Image i: print($"image {at} {i.sprite?.name} {i.rectTransform.sizeDelta.x:0.##}x{i.rectTransform.sizeDelta.y:0.##} rotation {i.transform.localEulerAngles.z:0.##}"); break;
                     case TMP_Text t: print($"text {at} \"{t.text}\""); break;
                     case HealthModule h: print($"fighter {at} health {h.CurrentHealth}"); break;
+                    case Camera camera: print($"camera {at} size {camera.orthographicSize:0.##}"); break;
+                    case CinemachineCamera camera: print($"camera {at} size {camera.Lens.OrthographicSize:0.##} rotation {camera.transform.localEulerAngles.z:0.##}"); break;
+                    case CinemachineMixingCamera mixer: print($"mixer {at} weights {mixer.Weight0:0.##} {mixer.Weight1:0.##}"); break;
                     case FighterStateMachine f: print($"fighter {at} state {f.CurrentState?.GetType().Name}"); break;
                 }
             }

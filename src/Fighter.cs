@@ -852,7 +852,6 @@ public class Fighter : MonoBehaviour
                     hasHit = true;
                     alreadyKickedEnemies.Add(attackList[i]);
                     AddToHitCounter();
-                    totalDamageThisCombo += _kickDamage;
                     if (_isPlayer)
                     {
                         GameManager.instance.DamageDealt += _kickDamage;

@@ -126,15 +126,13 @@ namespace UnityEngine
                 body.Integrate(dt);
 
             Collider2D[] all = Colliders(~0).ToArray();
+            Rigidbody2D[] bodies = all.Select(c => c.attachedRigidbody).ToArray();
+            Bounds[] boxes = all.Select(c => c.bounds).ToArray();
             var now = new HashSet<(Collider2D, Collider2D)>();
             for (int i = 0; i < all.Length; i++)
                 for (int j = i + 1; j < all.Length; j++)
-                {
-                    Collider2D a = all[i], b = all[j];
-                    Rigidbody2D bodyA = a.attachedRigidbody, bodyB = b.attachedRigidbody;
-                    if ((a.isTrigger || b.isTrigger) && (bodyA != null || bodyB != null) && bodyA != bodyB && Overlap(a.bounds, b.bounds))
-                        now.Add((a, b));
-                }
+                    if ((all[i].isTrigger || all[j].isTrigger) && (bodies[i] != null || bodies[j] != null) && bodies[i] != bodies[j] && Overlap(boxes[i], boxes[j]))
+                        now.Add((all[i], all[j]));
             foreach (var pair in now.Where(p => !touching.Contains(p)).ToArray())
                 Send("OnTriggerEnter2D", pair);
             foreach (var pair in touching.Where(p => !now.Contains(p)).ToArray())
