@@ -33,8 +33,7 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
         /// <summary>Every live component of type T on an active object of the scene.</summary>
-        public static T[] FindObjectsOfType<T>() where T : Object =>
-            EngineHost.Live.SelectMany(g => g.components).OfType<T>().Where(c => !(c is Behaviour b) || b.enabled).ToArray();
+        public static T[] FindObjectsOfType<T>() where T : Object => EngineHost.Live.SelectMany(g => g.components).OfType<T>().ToArray();
     }
 
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
