@@ -147,13 +147,13 @@ namespace UnityEngine
         {
             frame++;
             deltaTime = FrameTime * Time.timeScale;
-            time += deltaTime;
-            unscaledTime += FrameTime;
+            time += 0.02 * Time.timeScale;
+            unscaledTime += 0.02;
             RunStarts();
-            fixedTime += deltaTime;
-            while (fixedTime >= FrameTime - 1e-6)
+            fixedTime += 0.02 * Time.timeScale;
+            while (fixedTime >= 0.02 - 1e-9)
             {
-                fixedTime -= FrameTime;
+                fixedTime -= 0.02;
                 Broadcast("FixedUpdate");
                 Physics2D.Step(FrameTime);
                 RunStarts();
@@ -177,6 +177,8 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour script in Scripts().Where(s => !s.started))
             {
+                if (!Runs(script))
+                    continue;
                 script.started = true;
                 Send(script, "Start");
             }
@@ -184,9 +186,13 @@ namespace UnityEngine
 
         private static void Broadcast(string message)
         {
-            foreach (MonoBehaviour script in Scripts().Where(s => s.started && !s.destroyed))
-                Send(script, message);
+            foreach (MonoBehaviour script in Scripts().Where(s => s.started))
+                if (Runs(script))
+                    Send(script, message);
         }
+
+        /// <summary>Whether the script may still run in this pass: an earlier script may have turned it off.</summary>
+        private static bool Runs(MonoBehaviour script) => !script.destroyed && script.enabled && script.gameObject.activeInHierarchy;
 
         /// <summary>Calls the script's method of that name, if it has one, printing what it throws.</summary>
         internal static void Send(MonoBehaviour script, string method, params object[] args)
@@ -231,6 +237,11 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
+            if (!owner.gameObject.activeInHierarchy)
+            {
+                Print($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
+                return null;
+            }
             var coroutine = new Coroutine { owner = owner, routine = routine };
             Resume(coroutine);
             coroutines.Add(coroutine);

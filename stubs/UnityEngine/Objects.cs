@@ -9,6 +9,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public class Object
     {
         internal bool destroyed;
@@ -26,6 +31,13 @@ namespace UnityEngine
         public override bool Equals(object o) => ReferenceEquals(this, o);
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
         public override string ToString() => name;
+
+        /// <summary>Throws as Unity does at the use of a destroyed object.</summary>
+        internal void CheckAlive()
+        {
+            if (destroyed)
+                throw new MissingReferenceException($"The object of type '{GetType().Name}' has been destroyed but you are still trying to access it.");
+        }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => EngineHost.Instantiate(original, position);
         public static void Destroy(Object obj) => EngineHost.Destroy(obj, 0);
@@ -83,7 +95,12 @@ namespace UnityEngine
             return component;
         }
 
-        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        public T GetComponent<T>()
+        {
+            CheckAlive();
+            return components.OfType<T>().FirstOrDefault();
+        }
+
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
         public bool TryGetComponent<T>(out T component)
@@ -99,7 +116,15 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
-        public Transform transform => gameObject.transform;
+        public Transform transform
+        {
+            get
+            {
+                CheckAlive();
+                return gameObject.transform;
+            }
+        }
+
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
@@ -261,7 +286,7 @@ namespace UnityEngine
             clipTime += deltaTime;
             while (true)
             {
-                float upTo = Math.Min(clipTime, clip.length);
+                float upTo = Math.Min(clipTime + 1e-4f, clip.length);
                 foreach (AnimationEvent e in clip.events.Where(e => e.time > firedUpTo && e.time <= upTo).ToArray())
                 {
                     foreach (MonoBehaviour script in gameObject.components.OfType<MonoBehaviour>().ToArray())
@@ -270,7 +295,7 @@ namespace UnityEngine
                         return;
                 }
                 firedUpTo = upTo;
-                if (!clip.loop || clipTime < clip.length || clip.length <= 0)
+                if (!clip.loop || clipTime + 1e-4f < clip.length || clip.length <= 0)
                     return;
                 clipTime -= clip.length;
                 firedUpTo = -1;
