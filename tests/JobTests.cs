@@ -80,7 +80,7 @@ public class JobTests
         Assert.Equal(plane, player.transform.position.y, 3);
         Assert.True(play.Logged("Player entered the LandState"));
 
-        Fighter enemy = play.Enemy(player.transform.position.x + 3.3f, plane);
+        Fighter enemy = play.EnemyAhead(3.3f);
         EngineHost.SetKey(KeyCode.RightArrow, true);
         play.Press(KeyCode.K);
         play.Wait(0.15f);
@@ -95,8 +95,7 @@ public class JobTests
     public void Job05_GroundComboHitsLightThenLaunchesWithPulseAndImpactFrame()
     {
         var play = Play.Playing();
-        Fighter player = play.Player;
-        Fighter enemy = play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
+        Fighter enemy = play.EnemyAhead();
         play.Press(KeyCode.J);
         while (enemy.Health.CurrentHealth == 50)
             EngineHost.Step();
@@ -115,7 +114,7 @@ public class JobTests
     {
         var play = Play.Playing();
         Fighter player = play.Player;
-        Fighter enemy = play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
+        Fighter enemy = play.EnemyAhead();
         play.Hold(KeyCode.RightArrow, 0.15f);
         Assert.True(player.IsGrabbing);
         Assert.True(enemy.IsGrabbed);
@@ -134,8 +133,7 @@ public class JobTests
     public void Job07_LightHitStunsAndAHitWithNoHealthLeftLaunchesAndRemoves()
     {
         var play = Play.Playing();
-        Fighter player = play.Player;
-        Fighter enemy = play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
+        Fighter enemy = play.EnemyAhead();
         play.Press(KeyCode.J);
         play.Wait(0.2f);
         Assert.True(enemy.IsStunned);
@@ -155,8 +153,7 @@ public class JobTests
     public void Job08_EveryHitSpawnsItsDamageNumber()
     {
         var play = Play.Playing();
-        Fighter player = play.Player;
-        Fighter enemy = play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
+        Fighter enemy = play.EnemyAhead();
         play.Press(KeyCode.J);
         play.Wait(0.2f);
         GameObject marker = play.Find("Hitmarker(Clone)");
@@ -197,8 +194,7 @@ public class JobTests
     public void Job11_AnEnemyThrownOffTheMountainFallsIntoTheKillPlane()
     {
         var play = Play.Playing();
-        Fighter player = play.Player;
-        Fighter enemy = play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
+        Fighter enemy = play.EnemyAhead();
         play.Hold(KeyCode.RightArrow, 0.15f);
         EngineHost.SetKey(KeyCode.LeftArrow, true);
         play.Press(KeyCode.J);
@@ -215,9 +211,8 @@ public class JobTests
     public void Job12_ComboCounterGrowsZoomsBringsBarsAndShowsTheDamage()
     {
         var play = Play.Playing();
-        Fighter player = play.Player;
-        play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
-        play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
+        play.EnemyAhead();
+        play.EnemyAhead();
         TextMeshProUGUI text = play.Find("HitCounter").GetComponent<TextMeshProUGUI>();
         play.Press(KeyCode.J);
         play.Wait(0.2f);
@@ -251,7 +246,7 @@ public class JobTests
         Assert.Equal("dead", play.Find("Bubble5").GetComponent<Image>().sprite.name);
         Assert.Equal("bubble", play.Find("Bubble4").GetComponent<Image>().sprite.name);
 
-        Fighter enemy = play.Enemy(play.Player.transform.position.x + 1.2f, play.Player.transform.position.y);
+        Fighter enemy = play.EnemyAhead();
         Assert.Null(play.Find("HealthCanvas"));
         play.Press(KeyCode.J);
         play.Wait(0.3f);

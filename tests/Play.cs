@@ -67,6 +67,9 @@ public class Play
     public GameObject Find(string name) => EngineHost.Live.FirstOrDefault(g => g.name == name);
     public bool Logged(string text) => Log.Any(l => l.Contains(text));
 
+    /// <summary>An enemy standing that far ahead of the player, on its plane.</summary>
+    public Fighter EnemyAhead(float distance = 1.2f) => Enemy(Player.transform.position.x + distance, Player.transform.position.y);
+
     /// <summary>An enemy from the climber's prefab, standing still unless its AI is kept.</summary>
     public Fighter Enemy(float x, float y, bool ai = false)
     {

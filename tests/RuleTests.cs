@@ -50,8 +50,7 @@ public class RuleTests
     public void AnAttackAfterTheChainEndedStartsAgainWithTheLeftPunch()
     {
         var play = Play.Playing();
-        Fighter player = play.Player;
-        Fighter enemy = play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
+        Fighter enemy = play.EnemyAhead();
         var sprites = new List<string>();
         for (int i = 0; i < 2; i++)
         {
@@ -77,7 +76,7 @@ public class RuleTests
         Object.Destroy(above.gameObject);
         play.Wait(0.1f);
 
-        Fighter enemy = play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
+        Fighter enemy = play.EnemyAhead();
         EngineHost.SetKey(KeyCode.RightArrow, true);
         play.Wait(0.1f);
         Assert.True(player.IsGrabbing);
@@ -94,7 +93,7 @@ public class RuleTests
     {
         var play = Play.Playing();
         Fighter player = play.Player;
-        Fighter enemy = play.Enemy(player.transform.position.x + 0.8f, player.transform.position.y);
+        Fighter enemy = play.EnemyAhead(0.8f);
         enemy.ChangeDirection(Fighter.EDirectionFacing.Left);
         player.Health.TakeDamage(player.Health.CurrentHealth);
         Assert.Equal(EGameState.Playing, play.Manager.CurrentGameState);
@@ -122,11 +121,10 @@ public class RuleTests
     public void TheEndScreenCountsKillsCombosHitsAndMountainThrows()
     {
         var play = Play.Playing();
-        Fighter player = play.Player;
-        play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
+        play.EnemyAhead();
         play.Mash(KeyCode.J, 0.6f);
         play.Wait(2.5f);
-        play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
+        play.EnemyAhead();
         play.Hold(KeyCode.RightArrow, 0.15f);
         EngineHost.SetKey(KeyCode.LeftArrow, true);
         play.Press(KeyCode.J);
@@ -153,7 +151,7 @@ public class RuleTests
     {
         var play = Play.Playing();
         Fighter player = play.Player;
-        play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
+        play.EnemyAhead();
         play.Mash(KeyCode.J, 0.3f);
         play.Hold(KeyCode.LeftArrow, 0.3f);
         Assert.True(play.Manager.Hits > 0);
@@ -192,7 +190,7 @@ public class RuleTests
         var play = Play.Playing();
         Fighter player = play.Player;
         TextMeshProUGUI text = play.Find("HitCounter").GetComponent<TextMeshProUGUI>();
-        play.Enemy(player.transform.position.x + 3.3f, player.transform.position.y);
+        play.EnemyAhead(3.3f);
         EngineHost.SetKey(KeyCode.RightArrow, true);
         play.Press(KeyCode.K);
         play.Wait(0.15f);
@@ -205,7 +203,7 @@ public class RuleTests
         Assert.Equal(0, player.TotalDamageThisCombo);
         Assert.False(text.enabled);
 
-        Fighter enemy = play.Enemy(player.transform.position.x + 1.2f, player.transform.position.y);
+        Fighter enemy = play.EnemyAhead();
         play.Mash(KeyCode.J, 0.3f);
         Assert.Equal("2 hits", text.text);
         Assert.True(text.enabled);
