@@ -81,11 +81,7 @@ public class JobTests
         Assert.True(play.Logged("Player entered the LandState"));
 
         Fighter enemy = play.EnemyAhead(3.3f);
-        EngineHost.SetKey(KeyCode.RightArrow, true);
-        play.Press(KeyCode.K);
-        play.Wait(0.15f);
-        play.Press(KeyCode.J);
-        EngineHost.SetKey(KeyCode.RightArrow, false);
+        play.JumpRightAndKick();
         play.Wait(0.6f);
         Assert.Equal(45, enemy.Health.CurrentHealth);
         Assert.True(play.Logged("Enemy(Clone) entered the Airborne"));
@@ -195,11 +191,7 @@ public class JobTests
     {
         var play = Play.Playing();
         Fighter enemy = play.EnemyAhead();
-        play.Hold(KeyCode.RightArrow, 0.15f);
-        EngineHost.SetKey(KeyCode.LeftArrow, true);
-        play.Press(KeyCode.J);
-        play.Wait(0.8f);
-        EngineHost.SetKey(KeyCode.LeftArrow, false);
+        play.GrabAndThrowBehind();
         Assert.True(enemy.IsOffMountain());
         play.Wait(1);
         Assert.True(enemy == null);

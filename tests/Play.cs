@@ -61,6 +61,26 @@ public class Play
         }
     }
 
+    /// <summary>Jumps right and kicks in the air (K, then J, holding Right).</summary>
+    public void JumpRightAndKick()
+    {
+        EngineHost.SetKey(KeyCode.RightArrow, true);
+        Press(KeyCode.K);
+        Wait(0.15f);
+        Press(KeyCode.J);
+        EngineHost.SetKey(KeyCode.RightArrow, false);
+    }
+
+    /// <summary>Walks right into the enemy ahead, grabs it and throws it behind (J holding Left).</summary>
+    public void GrabAndThrowBehind()
+    {
+        Hold(KeyCode.RightArrow, 0.15f);
+        EngineHost.SetKey(KeyCode.LeftArrow, true);
+        Press(KeyCode.J);
+        Wait(0.8f);
+        EngineHost.SetKey(KeyCode.LeftArrow, false);
+    }
+
     public GameManager Manager => GameManager.instance;
     public Fighter Player => GameObject.FindWithTag("Player")?.GetComponent<Fighter>();
     public T Find<T>() where T : Object => Object.FindObjectOfType<T>();

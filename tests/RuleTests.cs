@@ -125,11 +125,8 @@ public class RuleTests
         play.Mash(KeyCode.J, 0.6f);
         play.Wait(2.5f);
         play.EnemyAhead();
-        play.Hold(KeyCode.RightArrow, 0.15f);
-        EngineHost.SetKey(KeyCode.LeftArrow, true);
-        play.Press(KeyCode.J);
-        play.Wait(1.8f);
-        EngineHost.SetKey(KeyCode.LeftArrow, false);
+        play.GrabAndThrowBehind();
+        play.Wait(1);
         play.Manager.Timer = 0;
         play.Wait(5);
         string[] texts = new[] { "Kills", "MaxCombo", "TotalHits", "MountainThrows" }.Select(n => play.Find(n).GetComponent<TextMeshProUGUI>().text).ToArray();
@@ -191,11 +188,7 @@ public class RuleTests
         Fighter player = play.Player;
         TextMeshProUGUI text = play.Find("HitCounter").GetComponent<TextMeshProUGUI>();
         play.EnemyAhead(3.3f);
-        EngineHost.SetKey(KeyCode.RightArrow, true);
-        play.Press(KeyCode.K);
-        play.Wait(0.15f);
-        play.Press(KeyCode.J);
-        EngineHost.SetKey(KeyCode.RightArrow, false);
+        play.JumpRightAndKick();
         play.Wait(0.8f);
         Assert.Equal(5, player.TotalDamageThisCombo);
         play.Wait(1.8f);
