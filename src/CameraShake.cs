@@ -70,8 +70,8 @@ public class CameraShake : MonoBehaviour
         {
 			return;
         }
-		targetWeight0 -= 0.025f;
-		targetWeight1 += 0.025f;
+		targetWeight0 = Mathf.Clamp01(targetWeight0 - 0.025f);
+		targetWeight1 = Mathf.Clamp01(targetWeight1 + 0.025f);
 
 		if (hitCounter >= 6 && !flag)
 		{
@@ -108,13 +108,13 @@ public class CameraShake : MonoBehaviour
 		sceneCamera.transform.localEulerAngles = new Vector3(0, 0, rot);
 
 		sceneCamera.transform
-		.DOKill(true);
+		.DOKill();
 
 		sceneCamera.transform
 		 .DORotate(Vector3.zero, length);
 
 		fightFocusCamera.transform
-		 .DOKill(true);
+		 .DOKill();
 
 		fightFocusCamera.transform
 		 .DORotate(Vector3.zero, length);

@@ -377,6 +377,7 @@ public class Fighter : MonoBehaviour
         _source.PlayOneShot(_heavyDamageSounds[Random.Range(0, _heavyDamageSounds.Length)]);
         currentGrabbedEnemy.TakeLightDamage();
         currentGrabbedEnemy.Health.TakeDamage(_headbuttDamage);
+        totalDamageThisCombo += _headbuttDamage;
 
         if (_isPlayer)
         {
@@ -412,6 +413,7 @@ public class Fighter : MonoBehaviour
         _source.PlayOneShot(_kneeSound);
         currentGrabbedEnemy.TakeLightDamage();
         currentGrabbedEnemy.Health.TakeDamage(_kneeDamage);
+        totalDamageThisCombo += _kneeDamage;
 
         if (_isPlayer)
         {

@@ -132,7 +132,7 @@ public class FighterModule : MonoBehaviour
             currentYPlane = transform.position.y;
         }
         
-        if (currentMovementInput != Vector2.zero)
+        if (currentMovementInput.x != 0)
         {
             directionFacing = (EDirectionFacing)(int)Mathf.Sign(currentMovementInput.x);
         }
@@ -182,7 +182,7 @@ public class FighterModule : MonoBehaviour
 
     private IEnumerator IHandleJump(Vector2 jumpPower)
     {
-        attackState = EAttackState.Jumping;
+        UpdateState(EAttackState.Jumping);
         CancelMovement();
         yield return new WaitForSeconds(_jumpChargeUpTime);
         EnterJumpState();
@@ -241,7 +241,7 @@ public class FighterModule : MonoBehaviour
 
     public void LightAttack()
     {
-        if (airborne)
+        if (airborne || (attackState != EAttackState.Idle && attackState != EAttackState.LightAttacking))
         {
             return;
         }
@@ -275,7 +275,7 @@ public class FighterModule : MonoBehaviour
 
     private IEnumerator ILightAttack()
     {
-        attackState = EAttackState.LightAttacking;
+        UpdateState(EAttackState.LightAttacking);
         lightAttackQueued = false;
         int attackCount = 1;
 		CancelMovement();

@@ -41,6 +41,7 @@ public class S_Grab : FighterState
             grabbedEnemy.CancelGrabTimer();
             ctx.TransitionToState(new S_JumpGrab(ctx, grabbedEnemy));
             ctx.JumpQueued = false;
+            return;
         }
 
         grabAttackTimer -= Time.deltaTime;
@@ -52,6 +53,7 @@ public class S_Grab : FighterState
             if (ctx.CanAttack())
             {
                 ctx.TransitionToState(new S_Slam(ctx, grabbedEnemy));
+                ctx.AttackQueued = false;
             }
 
         }
@@ -72,6 +74,7 @@ public class S_Grab : FighterState
             {
                 Debug.Log("Headbutt");
                 ctx.TransitionToState(new S_Headbutt(ctx, grabbedEnemy));
+                ctx.AttackQueued = false;
             }
         }
 
@@ -106,8 +109,10 @@ public class S_Slam : FighterState
         float targetX = ctx.transform.position.x - (int)ctx.DirectionFacing * 1.5f;
         yield return grabber.transform.DOMove(new Vector3(targetX, ctx.transform.position.y), 0.1f).SetEase(Ease.Linear).WaitForCompletion();
         float jumpTargetX = targetX - (int)ctx.DirectionFacing * 2;
-        grabber.transform.DOJump(new Vector3(jumpTargetX, ctx.transform.position.y), 1, 1, 0.3f)
-        .SetEase(Ease.OutQuad);
+        yield return grabber.transform.DOJump(new Vector3(jumpTargetX, ctx.transform.position.y), 1, 1, 0.3f)
+        .SetEase(Ease.OutQuad).WaitForCompletion();
+        ctx.TransitionToState(new S_Idle(ctx));
+        grabber.TransitionToState(new S_Idle(grabber));
     }
 
 }

@@ -42,6 +42,10 @@ public class S_Headbutt : FighterState
                 ctx.TransitionToState(new S_Walk(ctx));
                 return;
             }
+            else
+            {
+                ctx.TransitionToState(new S_Idle(ctx));
+            }
         }        
     }
 }

@@ -35,6 +35,7 @@ public class WorldSpaceHealthManager : MonoBehaviour
         if (gameObject.layer == 6)
         {
             Destroy(canvas);
+            enabled = false;
         }
         else
         {

@@ -58,13 +58,17 @@ public class PrototypeTests
         Assert.IsType<S_Slam>(player.CurrentState);
         play.Wait(1);
         Assert.True(dummy.transform.position.x < player.transform.position.x - 2);
+        Assert.IsType<S_Idle>(player.CurrentState);
+        Assert.IsType<S_Idle>(dummy.CurrentState);
     }
 
     [Fact]
     public void JumpingOutOfAGrabLandsOnTheOtherSideThenAgainJumpsAway()
     {
         Play play = Grabbed(out FighterStateMachine player, out FighterStateMachine dummy);
+        EngineHost.SetKey(KeyCode.Z, true);
         play.Press(KeyCode.X);
+        EngineHost.SetKey(KeyCode.Z, false);
         play.Wait(0.4f);
         Assert.IsType<S_JumpGrab>(player.CurrentState);
         Assert.Equal(dummy.transform.position.x + player.GrabDistance, player.transform.position.x, 2);
@@ -90,6 +94,8 @@ public class PrototypeTests
             Assert.IsType<S_Jump>(dummy.CurrentState);
             Assert.True(play.Logged(away ? "Throw backward" : "Headbutt"));
             Assert.True(away ? dummy.transform.position.x < player.transform.position.x : dummy.transform.position.x > player.transform.position.x + 1);
+            play.Wait(0.2f);
+            Assert.IsType<S_Idle>(player.CurrentState);
         }
     }
 
@@ -136,6 +142,7 @@ public class PrototypeTests
             EngineHost.Step();
 
         module.Block();
+        module.LightAttack();
         Assert.Equal(FighterModule.EAttackState.Blocking, module.CurrentAttackState);
         float x = go.transform.position.x;
         module.Move(1, 0);
@@ -153,5 +160,11 @@ public class PrototypeTests
         Assert.True(play.Logged("Punch 1"));
         Assert.True(play.Logged("Punch 2"));
         Assert.Equal(FighterModule.EAttackState.Idle, module.CurrentAttackState);
+
+        module.Move(-1, 0);
+        play.Wait(0.1f);
+        module.Move(0, 1);
+        play.Wait(0.1f);
+        Assert.Equal(FighterModule.EDirectionFacing.Left, module.DirectionFacing);
     }
 }
