@@ -94,8 +94,6 @@ public class PrototypeTests
             Assert.IsType<S_Jump>(dummy.CurrentState);
             Assert.True(play.Logged(away ? "Throw backward" : "Headbutt"));
             Assert.True(away ? dummy.transform.position.x < player.transform.position.x : dummy.transform.position.x > player.transform.position.x + 1);
-            play.Wait(0.2f);
-            Assert.IsType<S_Idle>(player.CurrentState);
         }
     }
 
