@@ -232,7 +232,7 @@ public class Fighter : MonoBehaviour
         WalkState walk = new WalkState(stateMachine, this);
         JumpState jump = new JumpState(stateMachine, this);
         LandState land = new LandState(stateMachine, this);
-        GroundAttack aoGroundAttack = new GroundAttack(stateMachine, this);
+        GroundAttack groundAttack = new GroundAttack(stateMachine, this);
         GrabState grab = new GrabState(stateMachine, this);
         GrabbedState beingGrabbed = new GrabbedState(stateMachine, this);
         GroundStunned groundStunned = new GroundStunned(stateMachine, this);
@@ -240,7 +240,7 @@ public class Fighter : MonoBehaviour
         //Air
         Airborne airborne = new Airborne(stateMachine, this);
         LandStunnedState landStunned = new LandStunnedState(stateMachine, this);
-        Airkick ariKick = new Airkick(stateMachine, this);
+        Airkick airKick = new Airkick(stateMachine, this);
         Throw throwEnemy = new Throw(stateMachine, this);
         Headbutt headbutt = new Headbutt(stateMachine, this);
         Uppercut uppercut = new Uppercut(stateMachine, this);
@@ -250,7 +250,7 @@ public class Fighter : MonoBehaviour
         stateMachine.AddTransition(idle, beingGrabbed, new StateMachineSystem.FuncPredicate(() => { return IsGrabbed; }));
         stateMachine.AddTransition(idle, walk, new StateMachineSystem.FuncPredicate(() => { return MoveInput != Vector2.zero; }));
         stateMachine.AddTransition(idle, jump, new StateMachineSystem.FuncPredicate(() => { return CanJump(); }));
-        stateMachine.AddTransition(idle, aoGroundAttack, new StateMachineSystem.FuncPredicate(() => { return CanAttack(); }));
+        stateMachine.AddTransition(idle, groundAttack, new StateMachineSystem.FuncPredicate(() => { return CanAttack(); }));
 
         //Forward
         stateMachine.AddTransition(walk, airborne, new StateMachineSystem.FuncPredicate(() => { return airborneFlag; }));
@@ -260,7 +260,7 @@ public class Fighter : MonoBehaviour
                 && Vector2.Distance(new Vector2(0, transform.position.y), new Vector2(0, currentGrabbedEnemy.transform.position.y)) < _grabYPlaneThreshold; }));
         stateMachine.AddTransition(walk, idle, new StateMachineSystem.FuncPredicate(() => { return MoveInput == Vector2.zero; }));
         stateMachine.AddTransition(walk, jump, new StateMachineSystem.FuncPredicate(() => { return CanJump(); }));
-        stateMachine.AddTransition(walk, aoGroundAttack, new StateMachineSystem.FuncPredicate(() => { return CanAttack(); }));
+        stateMachine.AddTransition(walk, groundAttack, new StateMachineSystem.FuncPredicate(() => { return CanAttack(); }));
 
         //Grab
         stateMachine.AddTransition(grab, uppercut, new StateMachineSystem.FuncPredicate(() => { return uppercutFlag; }));
@@ -282,23 +282,23 @@ public class Fighter : MonoBehaviour
         //Jump
         stateMachine.AddTransition(jump, airborne, new StateMachineSystem.FuncPredicate(() => { return airborneFlag; }));
         stateMachine.AddTransition(jump, land, new StateMachineSystem.FuncPredicate(() => { return CanLand(); }));
-        stateMachine.AddTransition(jump, ariKick, new StateMachineSystem.FuncPredicate(() => { return Mathf.Abs(rb.linearVelocityX) > 0.1f && CanAttack(); }));
+        stateMachine.AddTransition(jump, airKick, new StateMachineSystem.FuncPredicate(() => { return Mathf.Abs(rb.linearVelocityX) > 0.1f && CanAttack(); }));
 
-        stateMachine.AddTransition(ariKick, land, new StateMachineSystem.FuncPredicate(() => { return CanLand(); }));
+        stateMachine.AddTransition(airKick, land, new StateMachineSystem.FuncPredicate(() => { return CanLand(); }));
 
         //Landing
         stateMachine.AddTransition(land, airborne, new StateMachineSystem.FuncPredicate(() => { return airborneFlag; }));
         stateMachine.AddTransition(land, jump, new StateMachineSystem.FuncPredicate(() => { return CanJump() && !landExitFlag; }));
         stateMachine.AddTransition(land, idle, new StateMachineSystem.FuncPredicate(() => { return MoveInput == Vector2.zero && !landExitFlag; }));
         stateMachine.AddTransition(land, walk, new StateMachineSystem.FuncPredicate(() => { return MoveInput != Vector2.zero && !landExitFlag; }));
-        stateMachine.AddTransition(land, aoGroundAttack, new StateMachineSystem.FuncPredicate(() => { return CanAttack() && !landExitFlag; }));
+        stateMachine.AddTransition(land, groundAttack, new StateMachineSystem.FuncPredicate(() => { return CanAttack() && !landExitFlag; }));
 
         //Attacks
-        stateMachine.AddTransition(aoGroundAttack, airborne, new StateMachineSystem.FuncPredicate(() => { return airborneFlag; }));
-        stateMachine.AddTransition(aoGroundAttack, groundStunned, new StateMachineSystem.FuncPredicate(() => { return attackFlag; }));
-        stateMachine.AddTransition(aoGroundAttack, jump, new StateMachineSystem.FuncPredicate(() => { return !attacking && CanJump(); }));
-        stateMachine.AddTransition(aoGroundAttack, idle, new StateMachineSystem.FuncPredicate(() => { return !attacking && MoveInput == Vector2.zero; }));
-        stateMachine.AddTransition(aoGroundAttack, walk, new StateMachineSystem.FuncPredicate(() => { return !attacking && MoveInput != Vector2.zero; }));
+        stateMachine.AddTransition(groundAttack, airborne, new StateMachineSystem.FuncPredicate(() => { return airborneFlag; }));
+        stateMachine.AddTransition(groundAttack, groundStunned, new StateMachineSystem.FuncPredicate(() => { return attackFlag; }));
+        stateMachine.AddTransition(groundAttack, jump, new StateMachineSystem.FuncPredicate(() => { return !attacking && CanJump(); }));
+        stateMachine.AddTransition(groundAttack, idle, new StateMachineSystem.FuncPredicate(() => { return !attacking && MoveInput == Vector2.zero; }));
+        stateMachine.AddTransition(groundAttack, walk, new StateMachineSystem.FuncPredicate(() => { return !attacking && MoveInput != Vector2.zero; }));
 
         //Stun
         stateMachine.AddTransition(groundStunned, airborne, new StateMachineSystem.FuncPredicate(() => { return airborneFlag; }));
@@ -493,7 +493,7 @@ public class Fighter : MonoBehaviour
 
     public bool TryGetGrabbedEnemy(out Fighter fighter)
     {
-        RaycastHit2D hit2D = Physics2D.Raycast(transform.position, new Vector2((int)DirectionFacing, 0), _grabDistance, (int)_attackLayer);
+        RaycastHit2D hit2D = Physics2D.Raycast(transform.position, new Vector2((int)DirectionFacing, 0), _grabDistance, _attackLayer);
         if (hit2D)
         {
             fighter = hit2D.collider.gameObject.GetComponent<Fighter>();

@@ -134,7 +134,7 @@ public class FighterModule : MonoBehaviour
         
         if (currentMovementInput.x != 0)
         {
-            directionFacing = (EDirectionFacing)(int)Mathf.Sign(currentMovementInput.x);
+            directionFacing = (EDirectionFacing)Mathf.Sign(currentMovementInput.x);
         }
     }
 
@@ -204,7 +204,7 @@ public class FighterModule : MonoBehaviour
 
         if (Time.time - horizontalJumpQueuedTimestamp < _jumpQueueTime)
         {
-            directionFacing = (EDirectionFacing)(int)Mathf.Sign(inputDuringHorizontalQueue);
+            directionFacing = (EDirectionFacing)Mathf.Sign(inputDuringHorizontalQueue);
             
             HorizontalJump(_horizontalJumpForce * inputDuringHorizontalQueue, true);
         }
