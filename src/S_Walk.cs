@@ -30,7 +30,7 @@ public class S_Walk : FighterState
             return;
         }
 
-        if (ctx.TryGrab(out FighterStateMachine enemy))
+        if (ctx.TryGrab(out _))
         {
             ctx.TransitionToState(new S_Grab(ctx));
             return;
@@ -48,9 +48,9 @@ public class S_Walk : FighterState
             return;
         }
 
-        Vector2 pos = ctx.MoveInput * ctx.BaseMovementSpeed;
-        pos.y *= VERTICAL_MOVEMENT_SCALING_FACTOR;
-        ctx.Rigidbody.linearVelocity = pos;
+        Vector2 velocity = ctx.MoveInput * ctx.BaseMovementSpeed;
+        velocity.y *= VERTICAL_MOVEMENT_SCALING_FACTOR;
+        ctx.Rigidbody.linearVelocity = velocity;
         ctx.SetMovementYPlane();
 
         if (ctx.MoveInput.x != 0)
