@@ -73,18 +73,18 @@ public class CameraShake : MonoBehaviour
 		targetWeight0 = Mathf.Clamp01(targetWeight0 - 0.025f);
 		targetWeight1 = Mathf.Clamp01(targetWeight1 + 0.025f);
 
-		if (hitCounter >= 6 && !flag)
+		if (hitCounter >= 6 && !barsFocused)
 		{
-			flag = true;
+			barsFocused = true;
 			FindObjectOfType<CinematicBarHandler>().Focus(5);
 		}
 	}
 
-	private bool flag;
+	private bool barsFocused;
 	
 	public void Defocus()
 	{
-		flag = false;
+		barsFocused = false;
 		targetWeight0 = 1;
 		targetWeight1 = 0;
 

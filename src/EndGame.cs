@@ -4,14 +4,14 @@ public class EndGame : MonoBehaviour
 {
     public GameObject Player;
 
-    private HealthModule bool_Script;
+    private HealthModule playerHealth;
     public bool IsFallen;
 
     public GameObject LossMenu;
 
     void Start()
     {
-        bool_Script = Player.GetComponent<HealthModule>();
+        playerHealth = Player.GetComponent<HealthModule>();
     }
 
     void Update()

@@ -125,7 +125,7 @@ public class FighterStateMachine : MonoBehaviour
         StunnedFlag = true;
     }
 
-    public void GetThrownLoser(Vector2 power)
+    public void GetThrown(Vector2 power)
     {
         JumpQueued = false;
         Rigidbody.gravityScale = JumpGravity;
@@ -163,7 +163,7 @@ public class FighterStateMachine : MonoBehaviour
             if (c.TryGetComponent(out FighterStateMachine enemy))
             {
                 enemy.TakeHeavyHit();
-                enemy.GetThrownLoser(new Vector2((int)DirectionFacing * HeavyPunchForce.x, HeavyPunchForce.y));
+                enemy.GetThrown(new Vector2((int)DirectionFacing * HeavyPunchForce.x, HeavyPunchForce.y));
             }
         }
     }
@@ -193,15 +193,15 @@ public class FighterStateMachine : MonoBehaviour
     Collider2D[] GetAttackList()
     {
         Collider2D[] list = Physics2D.OverlapCircleAll(transform.position + new Vector3((int)DirectionFacing * 2, 0), AttackCircleRadius, AttackLayer);
-        List<Collider2D> cerealList = new List<Collider2D>();
+        List<Collider2D> inPlaneList = new List<Collider2D>();
 
         foreach (Collider2D c in list)
         {
             if (Vector2.Distance(new Vector2(0, transform.position.y), new Vector2(0, c.transform.position.y)) < AttackYPlaneThreshold)
-               cerealList.Add(c);
+               inPlaneList.Add(c);
         }
 
-        return cerealList.ToArray();
+        return inPlaneList.ToArray();
     }
 
     public bool CanBeGrabbed()

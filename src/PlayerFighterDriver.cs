@@ -5,27 +5,27 @@ public class PlayerFighterDriver : MonoBehaviour
 {
     [SerializeField] private KeyCode _lightAttackKeycode = KeyCode.Z, _jumpKeycode = KeyCode.X, _blockKeycode = KeyCode.C;
 
-    private FighterStateMachine fighterModule;
+    private FighterStateMachine fighterStateMachine;
     [SerializeField] private bool _canGrab;
 
     private void Awake()
     {
-        fighterModule = GetComponent<FighterStateMachine>();
+        fighterStateMachine = GetComponent<FighterStateMachine>();
     }
 
     private void Update()
     {
         float xInput = Input.GetAxisRaw("Horizontal"), yInput = Input.GetAxisRaw("Vertical");
-        fighterModule.Move(new Vector2(xInput, yInput));
+        fighterStateMachine.Move(new Vector2(xInput, yInput));
 
         if (Input.GetKeyDown(_lightAttackKeycode))
         { 
-            fighterModule.QueueAttack();
+            fighterStateMachine.QueueAttack();
         }
 
         if (Input.GetKeyDown(_jumpKeycode))
         {
-            fighterModule.QueueJump();
+            fighterStateMachine.QueueJump();
         }
     }
 }

@@ -91,10 +91,10 @@ public class S_Grab : FighterState
 
 public class S_Slam : FighterState
 {
-    FighterStateMachine grabber;
-    public S_Slam(FighterStateMachine ctx, FighterStateMachine grabber) : base(ctx)
+    FighterStateMachine grabbedEnemy;
+    public S_Slam(FighterStateMachine ctx, FighterStateMachine grabbedEnemy) : base(ctx)
     {
-        this.grabber = grabber;
+        this.grabbedEnemy = grabbedEnemy;
     }
 
     public override void EnterState()
@@ -104,15 +104,15 @@ public class S_Slam : FighterState
 
     IEnumerator ISlam()
     {
-        grabber.transform.DOMove(new Vector3(ctx.transform.position.x, ctx.transform.position.y + 1), 0.2f).SetEase(Ease.OutQuad);
+        grabbedEnemy.transform.DOMove(new Vector3(ctx.transform.position.x, ctx.transform.position.y + 1), 0.2f).SetEase(Ease.OutQuad);
         yield return new WaitForSeconds(0.2f);
         float targetX = ctx.transform.position.x - (int)ctx.DirectionFacing * 1.5f;
-        yield return grabber.transform.DOMove(new Vector3(targetX, ctx.transform.position.y), 0.1f).SetEase(Ease.Linear).WaitForCompletion();
+        yield return grabbedEnemy.transform.DOMove(new Vector3(targetX, ctx.transform.position.y), 0.1f).SetEase(Ease.Linear).WaitForCompletion();
         float jumpTargetX = targetX - (int)ctx.DirectionFacing * 2;
-        yield return grabber.transform.DOJump(new Vector3(jumpTargetX, ctx.transform.position.y), 1, 1, 0.3f)
+        yield return grabbedEnemy.transform.DOJump(new Vector3(jumpTargetX, ctx.transform.position.y), 1, 1, 0.3f)
         .SetEase(Ease.OutQuad).WaitForCompletion();
         ctx.TransitionToState(new S_Idle(ctx));
-        grabber.TransitionToState(new S_Idle(grabber));
+        grabbedEnemy.TransitionToState(new S_Idle(grabbedEnemy));
     }
 
 }

@@ -6,7 +6,7 @@ public class S_JumpGrab : FighterState
     private FighterStateMachine grabbedEnemy;
     private float timer;
     private bool nextJump;
-    private float timer2;
+    private float nextJumpTimer;
     public S_JumpGrab(FighterStateMachine ctx, FighterStateMachine grabbedEnemy) : base(ctx)
     {
         this.grabbedEnemy = grabbedEnemy;
@@ -32,8 +32,8 @@ public class S_JumpGrab : FighterState
 
         if (nextJump)
         {
-            timer2 += Time.deltaTime;
-            if (timer2 >= 0.15f)
+            nextJumpTimer += Time.deltaTime;
+            if (nextJumpTimer >= 0.15f)
             {
                 float dir;
                 if (ctx.transform.position.x > grabbedEnemy.transform.position.x)

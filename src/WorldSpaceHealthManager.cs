@@ -22,7 +22,7 @@ public class WorldSpaceHealthManager : MonoBehaviour
     public bool is3 = false;
     public bool is2 = false;
     public bool is1 = false;
-    private bool isVisiable;
+    private bool isVisible;
     private bool isTime;
     public float hideThreshold = 3;
     
@@ -40,7 +40,7 @@ public class WorldSpaceHealthManager : MonoBehaviour
         else
         {
             canvas.SetActive(false);
-            isVisiable = false;
+            isVisible = false;
         }
 
         currentHealth = maxHealth;
@@ -58,12 +58,12 @@ public class WorldSpaceHealthManager : MonoBehaviour
             lastHit = Time.time;
             Debug.Log(lastHit);
             tempHealth = currentHealth;
-            isVisiable = true;
+            isVisible = true;
         }
 
-        Debug.Log(isVisiable);
+        Debug.Log(isVisible);
         
-        if (isVisiable) 
+        if (isVisible) 
         {
             UpdateBubbles();
             HideHealth();
@@ -103,12 +103,12 @@ public class WorldSpaceHealthManager : MonoBehaviour
         {
             canvas.SetActive(false);
             isTime = false;
-            isVisiable = false;
+            isVisible = false;
         }
         else
         {
             canvas.SetActive(true);
-            isVisiable = true;
+            isVisible = true;
             StartCoroutine(Delay());
         }
     }
